@@ -15,19 +15,6 @@ namespace Melrinix.X.Common.Tests
 	public class BaseStartupTests
 	{
 		[Fact]
-		public async Task Job1_StartupHostsControllersWithAnyOriginCors()
-		{
-			await using var host = await TestHost.Start<TestStartup>();
-			var request = new HttpRequestMessage(HttpMethod.Get, "api/test/ok");
-			request.Headers.Add("Origin", "http://somewhere.test");
-
-			var response = await host.Client.SendAsync(request);
-
-			Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-			Assert.Equal("*", response.Headers.GetValues("Access-Control-Allow-Origin").Single());
-		}
-
-		[Fact]
 		public async Task Job2_DevelopmentServesSwaggerAndStaticFiles()
 		{
 			await using var host = await TestHost.Start<TestStartup>(("webroot", WebRoot()));

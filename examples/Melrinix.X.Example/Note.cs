@@ -1,0 +1,9 @@
+namespace Melrinix.X.Example
+{
+	public class Note
+	{
+		public int Id { get; set; }
+
+		public string Text { get; set; }
+	}
+}
