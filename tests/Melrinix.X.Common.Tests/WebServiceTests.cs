@@ -46,6 +46,16 @@ namespace Melrinix.X.Common.Tests
 		{
 			return Operate<Echo, Echo>(token, url, dto, method);
 		}
+
+		public Task<bool> WasGetSuccessful(string token, string url)
+		{
+			return WasGetCallSuccessful(token, url);
+		}
+
+		public Task<bool> WasPostSuccessful(string token, string url)
+		{
+			return WasPostCallSuccessful(token, url, "{}");
+		}
 	}
 
 	public class WebServiceTests : IAsyncLifetime
@@ -68,6 +78,7 @@ namespace Melrinix.X.Common.Tests
 			}));
 			Server.Map("/empty", () => Results.Ok());
 			Server.Map("/fail", () => Results.Text("boom", statusCode: 500));
+			Server.Map("/auth", (HttpRequest request) => request.Headers.Authorization == "Bearer good" ? Results.Ok() : Results.Unauthorized());
 			await Server.StartAsync();
 			Url = Server.Urls.First();
 		}
@@ -102,6 +113,18 @@ namespace Melrinix.X.Common.Tests
 			Assert.Equal("boom", (await Assert.ThrowsAsync<Exception>(() => service.Get(Url + "/fail"))).Message);
 			Assert.Null(await service.Get(Url + "/empty"));
 			Assert.Equal("Method not supported", (await Assert.ThrowsAsync<Exception>(() => service.Send(Url + "/echo", HttpMethod.Patch))).Message);
+		}
+
+		[Fact]
+		public async Task Job7_SuccessChecksSendTheirTokenWithTheFirstCall()
+		{
+			var getter = new TestWebService("");
+			var poster = new TestWebService("");
+
+			Assert.True(await getter.WasGetSuccessful("good", Url + "/auth"));
+			Assert.True(await poster.WasPostSuccessful("good", Url + "/auth"));
+			Assert.False(await getter.WasGetSuccessful("wrong", Url + "/auth"));
+			Assert.False(await poster.WasPostSuccessful("wrong", Url + "/auth"));
 		}
 	}
 }

@@ -27,19 +27,20 @@ namespace Melrinix.X.Common.RESTAPI.Services
 
 		protected virtual Task<bool> WasGetCallSuccessful(string token, string url)
 		{
+			SetHeaders(token);
 			var request = GetRequest(url);
 			return WasRepsonseSuccessful(token, request);
 		}
 
 		protected virtual Task<bool> WasPostCallSuccessful(string token, string url, string json)
 		{
+			SetHeaders(token);
 			var request = PostRequest(url, json);
 			return WasRepsonseSuccessful(token, request);
 		}
 
 		protected virtual async Task<bool> WasRepsonseSuccessful(string token, Task<HttpResponseMessage> request)
 		{
-			SetHeaders(token);
 			var (success, _) = await GetResponseContent(request)
 				.ConfigureAwait(false);
 
