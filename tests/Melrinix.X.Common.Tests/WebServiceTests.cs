@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -26,6 +27,12 @@ namespace Melrinix.X.Common.Tests
 		public TestWebService(string appPackage)
 			: base(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { ["AppPackage"] = appPackage }).Build())
 		{ }
+
+		protected override void SetAuthHeader(string scheme, string token)
+		{
+			base.SetAuthHeader(scheme, token);
+			Thread.Sleep(20);
+		}
 
 		public Task<Echo> Get(string url)
 		{
@@ -102,7 +109,11 @@ namespace Melrinix.X.Common.Tests
 			Assert.Equal("POST", post.Method);
 			Assert.Contains("\"body\":\"x\"", post.Body);
 			Assert.Equal(("PUT", "Bearer tok"), (put.Method, put.Authorization));
-			Assert.Equal("DELETE", delete.Method);
+			Assert.Equal(("DELETE", null), (delete.Method, delete.Authorization));
+
+			var tokens = Enumerable.Range(0, 20).Select(i => "t" + i).ToArray();
+			var echoes = await Task.WhenAll(tokens.Select(token => Task.Run(() => service.Send(token, Url + "/echo", new Echo(), HttpMethod.Put))));
+			Assert.Equal(tokens.Select(token => "Bearer " + token), echoes.Select(echo => echo.Authorization));
 		}
 
 		[Fact]

@@ -12,6 +12,7 @@ namespace Melrinix.X.Common.RESTAPI.Services
 	{
 		protected string AppPackage;
 		protected readonly HttpClient Client;
+		private readonly object HeaderLock = new object();
 
 		protected BaseWebService(IConfiguration config)
 		{
@@ -27,15 +28,23 @@ namespace Melrinix.X.Common.RESTAPI.Services
 
 		protected virtual Task<bool> WasGetCallSuccessful(string token, string url)
 		{
-			SetHeaders(token);
-			var request = GetRequest(url);
+			Task<HttpResponseMessage> request;
+			lock (HeaderLock)
+			{
+				SetHeaders(token);
+				request = GetRequest(url);
+			}
 			return WasRepsonseSuccessful(token, request);
 		}
 
 		protected virtual Task<bool> WasPostCallSuccessful(string token, string url, string json)
 		{
-			SetHeaders(token);
-			var request = PostRequest(url, json);
+			Task<HttpResponseMessage> request;
+			lock (HeaderLock)
+			{
+				SetHeaders(token);
+				request = PostRequest(url, json);
+			}
 			return WasRepsonseSuccessful(token, request);
 		}
 
@@ -103,16 +112,24 @@ namespace Melrinix.X.Common.RESTAPI.Services
 
 		protected virtual async Task<TResponse> Operate<TResponse>(string token, string url, string json = "")
 		{
-			SetHeaders(token);
-			var request = RequestToUse(url, json);
+			Task<HttpResponseMessage> request;
+			lock (HeaderLock)
+			{
+				SetHeaders(token);
+				request = RequestToUse(url, json);
+			}
 			return await GetResponse<TResponse>(request)
 				.ConfigureAwait(false);
 		}
 
 		protected virtual async Task<TResponse> Operate<TResponse>(string token, string url, HttpMethod method, string json = "")
 		{
-			SetHeaders(token);
-			var request = RequestToUse(url, json, method);
+			Task<HttpResponseMessage> request;
+			lock (HeaderLock)
+			{
+				SetHeaders(token);
+				request = RequestToUse(url, json, method);
+			}
 			return await GetResponse<TResponse>(request)
 				.ConfigureAwait(false);
 		}
@@ -209,6 +226,10 @@ namespace Melrinix.X.Common.RESTAPI.Services
 			if (!string.IsNullOrEmpty(token))
 			{
 				SetAuthHeader(token);
+			}
+			else
+			{
+				Client.DefaultRequestHeaders.Authorization = null;
 			}
 
 			if (!string.IsNullOrEmpty(AppPackage))
