@@ -46,7 +46,7 @@ namespace Melrinix.X.Common.RESTAPI.Utils
 							Id = "Bearer"
 						},
 						Scheme = "oauth2",
-						Name = "Beaerer",
+						Name = "Bearer",
 						In = ParameterLocation.Header,
 					},
 					new List<string>()
