@@ -78,8 +78,7 @@ namespace Melrinix.X.Common.RESTAPI.Controllers
 			return new ObjectResult(ex.Response)
 			{
 				StatusCode = ex.Response.StatusCode,
-				ContentTypes = { "application/json" },
-				Value = ex.Response
+				ContentTypes = { "application/json" }
 			};
 		}
 

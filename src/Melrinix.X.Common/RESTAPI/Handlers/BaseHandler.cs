@@ -69,13 +69,11 @@ namespace Melrinix.X.Common.RESTAPI.Handlers
 				return GetHttpExceptionResponse(httpEx);
 			}
 
-			string exMessage;
-
 			if (ex is MelrinixException melrinixEx)
 			{
 				return GetMelrinixExceptionResponse(melrinixEx);
 			}
-			exMessage = ex.Message;
+			var exMessage = ex.Message;
 			if (exMessage.Contains("token was invalidated", StringComparison.OrdinalIgnoreCase))
 			{
 				return Results.Problem(ex.Message, statusCode: 403, title: "Unauthorized");
