@@ -15,7 +15,7 @@ namespace Melrinix.X.Common.Tests
 	public class BaseStartupTests
 	{
 		[Fact]
-		public async Task Job2_DevelopmentServesSwaggerAndStaticFiles()
+		public async Task DevelopmentServesSwaggerAndStaticFiles()
 		{
 			await using var host = await TestHost.Start<TestStartup>(("webroot", WebRoot()));
 
@@ -31,7 +31,7 @@ namespace Melrinix.X.Common.Tests
 		[Theory]
 		[InlineData("false", HttpStatusCode.NotFound)]
 		[InlineData("true", HttpStatusCode.OK)]
-		public async Task Job2_ProductionServesSwaggerAndStaticFilesOnlyWhenSet(string allowed, HttpStatusCode expected)
+		public async Task ProductionServesSwaggerAndStaticFilesOnlyWhenSet(string allowed, HttpStatusCode expected)
 		{
 			await using var host = await TestHost.Start<TestStartup>(("environment", "Production"), ("webroot", WebRoot()),
 				("AllowSwaggerInProduction", allowed), ("UseStaticFilesInProduction", allowed));
@@ -44,7 +44,7 @@ namespace Melrinix.X.Common.Tests
 		[InlineData("Postgres")]
 		[InlineData("SQLite")]
 		[InlineData("SQLServer")]
-		public void Job3_KnownEngineReachesItsHookWithItsConnectionString(string engine)
+		public void KnownEngineReachesItsHookWithItsConnectionString(string engine)
 		{
 			var startup = StartupWith(engine);
 
@@ -54,7 +54,7 @@ namespace Melrinix.X.Common.Tests
 		}
 
 		[Fact]
-		public void Job3_NoneDoesNothingAndUnknownEngineThrows()
+		public void NoneDoesNothingAndUnknownEngineThrows()
 		{
 			var none = StartupWith("None");
 			none.ConfigureServices(new ServiceCollection());
@@ -65,7 +65,7 @@ namespace Melrinix.X.Common.Tests
 		}
 
 		[Fact]
-		public async Task Job8_ExtensionsApplyListedCorsForwardedHeadersAndSwagger()
+		public async Task ExtensionsApplyListedCorsForwardedHeadersAndSwagger()
 		{
 			await using var host = await TestHost.Start<ExtensionsStartup>();
 

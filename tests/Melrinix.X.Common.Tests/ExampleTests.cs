@@ -11,7 +11,7 @@ namespace Melrinix.X.Common.Tests
 	public class ExampleTests
 	{
 		[Fact]
-		public async Task Job1_ExampleStartupHostsTheNotesApiWithAnyOriginCors()
+		public async Task ExampleStartupHostsTheNotesApiWithAnyOriginCors()
 		{
 			await using var host = await TestHost.Start<ExampleStartup>();
 			await host.Client.PostAsJsonAsync("api/notes", new Note { Text = "first" });
@@ -25,7 +25,7 @@ namespace Melrinix.X.Common.Tests
 		}
 
 		[Fact]
-		public async Task Job5_ExampleHandlerListsTheNotes()
+		public async Task ExampleHandlerListsTheNotes()
 		{
 			await using var host = await TestHost.Start<ExampleStartup>();
 			await host.Client.PostAsJsonAsync("api/notes", new Note { Text = "first" });
@@ -35,7 +35,7 @@ namespace Melrinix.X.Common.Tests
 		}
 
 		[Fact]
-		public async Task Job6_MelrinixExceptionAnswersWithItsResponse()
+		public async Task MelrinixExceptionAnswersWithItsResponse()
 		{
 			await using var host = await TestHost.Start<ExampleStartup>();
 

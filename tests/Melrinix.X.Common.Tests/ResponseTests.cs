@@ -8,7 +8,7 @@ namespace Melrinix.X.Common.Tests
 	public class ResponseTests
 	{
 		[Fact]
-		public async Task Job4_EveryPerformFormAnswersAndMapsErrors()
+		public async Task EveryPerformFormAnswersAndMapsErrors()
 		{
 			await using var host = await TestHost.Start<TestStartup>();
 
@@ -29,7 +29,7 @@ namespace Melrinix.X.Common.Tests
 		[InlineData("token", 403, "Unauthorized", 403, "Unauthorized", "The token was invalidated")]
 		[InlineData("db", 409, "Concurrency error", 400, "Error", "The database operation was expected to affect 1 row(s)")]
 		[InlineData("other", 400, "Error", 400, "Error", "outer inner")]
-		public async Task Job4And5_ExceptionsMapToTheirAnswers(string kind, int controllerStatus, string controllerTitle, int handlerStatus, string handlerTitle, string message)
+		public async Task ExceptionsMapToTheirAnswers(string kind, int controllerStatus, string controllerTitle, int handlerStatus, string handlerTitle, string message)
 		{
 			await using var host = await TestHost.Start<TestStartup>();
 

@@ -96,7 +96,7 @@ namespace Melrinix.X.Common.Tests
 		}
 
 		[Fact]
-		public async Task Job7_OperateSendsEachMethodWithCamelCaseJsonAndHeaders()
+		public async Task OperateSendsEachMethodWithCamelCaseJsonAndHeaders()
 		{
 			var service = new TestWebService("pkg");
 
@@ -117,7 +117,7 @@ namespace Melrinix.X.Common.Tests
 		}
 
 		[Fact]
-		public async Task Job7_FailedStatusThrowsEmptyAnswerGivesDefaultOtherMethodIsRefused()
+		public async Task FailedStatusThrowsEmptyAnswerGivesDefaultOtherMethodIsRefused()
 		{
 			var service = new TestWebService("");
 
@@ -127,7 +127,7 @@ namespace Melrinix.X.Common.Tests
 		}
 
 		[Fact]
-		public async Task Job7_SuccessChecksSendTheirTokenWithTheFirstCall()
+		public async Task SuccessChecksSendTheirTokenWithTheFirstCall()
 		{
 			var getter = new TestWebService("");
 			var poster = new TestWebService("");
