@@ -28,23 +28,13 @@ namespace Melrinix.X.Common.RESTAPI.Services
 
 		protected virtual Task<bool> WasGetCallSuccessful(string token, string url)
 		{
-			Task<HttpResponseMessage> request;
-			lock (HeaderLock)
-			{
-				SetHeaders(token);
-				request = GetRequest(url);
-			}
+			var request = StartRequest(token, () => GetRequest(url));
 			return WasRepsonseSuccessful(token, request);
 		}
 
 		protected virtual Task<bool> WasPostCallSuccessful(string token, string url, string json)
 		{
-			Task<HttpResponseMessage> request;
-			lock (HeaderLock)
-			{
-				SetHeaders(token);
-				request = PostRequest(url, json);
-			}
+			var request = StartRequest(token, () => PostRequest(url, json));
 			return WasRepsonseSuccessful(token, request);
 		}
 
@@ -112,26 +102,25 @@ namespace Melrinix.X.Common.RESTAPI.Services
 
 		protected virtual async Task<TResponse> Operate<TResponse>(string token, string url, string json = "")
 		{
-			Task<HttpResponseMessage> request;
-			lock (HeaderLock)
-			{
-				SetHeaders(token);
-				request = RequestToUse(url, json);
-			}
+			var request = StartRequest(token, () => RequestToUse(url, json));
 			return await GetResponse<TResponse>(request)
 				.ConfigureAwait(false);
 		}
 
 		protected virtual async Task<TResponse> Operate<TResponse>(string token, string url, HttpMethod method, string json = "")
 		{
-			Task<HttpResponseMessage> request;
+			var request = StartRequest(token, () => RequestToUse(url, json, method));
+			return await GetResponse<TResponse>(request)
+				.ConfigureAwait(false);
+		}
+
+		private Task<HttpResponseMessage> StartRequest(string token, Func<Task<HttpResponseMessage>> start)
+		{
 			lock (HeaderLock)
 			{
 				SetHeaders(token);
-				request = RequestToUse(url, json, method);
+				return start();
 			}
-			return await GetResponse<TResponse>(request)
-				.ConfigureAwait(false);
 		}
 
 		protected virtual async Task<TResponse> GetResponse<TResponse>(Task<HttpResponseMessage> request)
